@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using GrapeCity.Forguncy.Commands;
+using GrapeCity.Forguncy.ServerApi;
+using Newtonsoft.Json;
+
+namespace OpenDingTalkCommand
+{
+    class DingTalkHelper
+    {
+        /// <summary>
+        /// The code parameter is not used; the token depends only on the app id and secret.
+        /// </summary>
+        public static GetAccessTokenResult GetAccessToken(IServerCommandExecuteContext dataContext,  string code, object appIDFormula, object appSecretFormula)
+        {
+            string appId = dataContext.EvaluateFormula(appIDFormula)?.ToString();
+            string appSecret = dataContext.EvaluateFormula(appSecretFormula)?.ToString();
+
+            // The id and secret are appended without URL encoding, so characters like & or = in
+            // them would change the query.
+            string url = "https://oapi.dingtalk.com/sns/gettoken?appid=" + appId + "&appsecret=" + appSecret;
+            return Reqest<GetAccessTokenResult>(url, null, false);
+        }
+
+        public static GetPersistentCodeResult GetPersistentCode(IServerCommandExecuteContext dataContext,  string code, string accessToken)
+        {
+            string url = "https://oapi.dingtalk.com/sns/get_persistent_code?access_token=" + accessToken;
+
+            GetPersistentCodeRequest param = new GetPersistentCodeRequest()
+            {
+                tmp_auth_code = code
+            };
+            return Reqest<GetPersistentCodeResult>(url, param);
+        }
+
+        public static GetSNSTokenResult GetSnsToken(IServerCommandExecuteContext dataContext, string openid, string persistent_code, string accessToken)
+        {
+            string url = "https://oapi.dingtalk.com/sns/get_sns_token?access_token=" + accessToken;
+
+            GetSNSTokenRequest param = new GetSNSTokenRequest()
+            {
+                openid = openid,
+                persistent_code = persistent_code
+            };
+            return Reqest<GetSNSTokenResult>(url, param);
+        }
+
+        public static UserInfoResult GetUserInfo(IServerCommandExecuteContext dataContext, string sns_token)
+        {
+            string url = "https://oapi.dingtalk.com/sns/getuserinfo?sns_token=" + sns_token;
+            return Reqest<UserInfoResult>(url, null, false);
+        }
+
+        /// <summary>
+        /// Sends a GET, or a JSON POST when post is true, and deserializes the body into T; a POST
+        /// with null param sends no body.
+        /// </summary>
+        public static T Reqest<T>(string url, object param, bool post = true)
+            where T : Result
+        {
+            // This changes process-wide TLS settings, not just this request's, and affects every
+            // later connection in the process.
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            HttpWebRequest httpWebRequest = WebRequest.Create(url) as HttpWebRequest;
+            httpWebRequest.Method = post ? "POST" : "GET";
+            httpWebRequest.Accept = "application/json";
+
+            if (post)
+            {
+                httpWebRequest.Method = "POST";
+                httpWebRequest.ContentType = "application/json; charset=utf-8";
+
+                if (param != null)
+                {
+                    // Ignoring defaults leaves null fields out of the JSON body instead of sending
+                    // them as null.
+                    string postData = JsonConvert.SerializeObject(param, new JsonSerializerSettings
+                    {
+                        DefaultValueHandling = DefaultValueHandling.Ignore
+                    });
+                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(postData);
+                    using (Stream stream = httpWebRequest.GetRequestStream())
+                    {
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+                }
+            }
+
+            // GetResponse throws WebException for most non-success statuses, so the branch below
+            // mainly handles other non-200 successes.
+            var response = httpWebRequest.GetResponse() as HttpWebResponse;
+            if (response.StatusCode != HttpStatusCode.OK)
+            {
+                T ret = Activator.CreateInstance<T>();
+                ret.errcode = (int)response.StatusCode;
+                ret.errmsg = response.StatusCode.ToString();
+                return ret;
+            }
+
+            using (var streamReader = new StreamReader(response.GetResponseStream()))
+            {
+                var res = JsonConvert.DeserializeObject<T>(streamReader.ReadToEnd());
+                return res;
+            }
+        }
+
+        internal static void CacheDingTalkUserToken(ICacheService cacheService, string guid, CacheInfo userInfoResult)
+        {
+            // The link token lives 20 minutes, which is how long the user has to finish linking on
+            // the bind page.
+            cacheService.Add(guid, userInfoResult, TimeSpan.FromMinutes(20));
+        }
+
+        internal static CacheInfo GetUserFromDingTalkUserToken(ICacheService cacheService, string guid)
+        {
+            return cacheService.Get<CacheInfo>(guid); 
+        }
+
+        internal static void RemoveUserFromDingTalkUserToken(ICacheService cacheService, string guid)
+        {
+            // 用户绑定成功后，删除token
+            cacheService.Remove(guid);
+        }
+
+        internal static string CreateState(ICacheService cacheService)
+        {
+            string key = Guid.NewGuid().ToString();
+            // The state maps to itself for 5 minutes; CheckState needs the stored value to equal
+            // the key.
+            cacheService.Add(key, key, TimeSpan.FromMinutes(5));
+            return key;
+        }
+
+        internal static void CheckState(ICacheService cacheService, string state)
+        {
+            var value = cacheService.Get(state);
+            // A missing, expired or null state gives a non-matching value and throws. The state is
+            // not removed, so it can be reused until it expires.
+            if (!object.Equals(value, state))
+            {
+                throw new Exception("状态码无效或超时");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Cached between the QR callback and the bind command; it holds the command instance so its
+    /// column settings go with the token.
+    /// </summary>
+    class CacheInfo
+    {
+        public UserInfoResult UserInfo { get; set; }
+
+        public DingTalkLoginCommand Command { get; set; }
+
+    }
+}
