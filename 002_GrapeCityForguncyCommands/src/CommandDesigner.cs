@@ -56,10 +56,11 @@ namespace GrapeCity.Forguncy.Commands
     }
 
     /// <summary>
-    /// Adds no members; it only constrains the designer to a Command subtype T.
+    /// Constrains the designer to a Command subtype T and hands its subclasses the command typed as T.
     /// </summary>
     public class CommandDesigner<T> : CommandDesigner where T : Command
     {
+        public new T Command { get => base.Command as T; set => base.Command = value; }
     }
 
     /// <summary>
