@@ -1,4 +1,3 @@
-using Forguncy.Plugin;
 using GrapeCity.Forguncy.Commands;
 using GrapeCity.Forguncy.Plugin;
 using System;
@@ -15,7 +14,6 @@ using ServerDesignerCommon;
 using Forguncy.Common;
 using System.Runtime.InteropServices.ComTypes;
 using System.IO.Compression;
-using GrapeCity.Forguncy.ServerApi.Settings;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Primitives;
 using ServerDesignerCommon.Services;

@@ -1,0 +1,1 @@
+PluginHost.PluginHostApp.Build(args).Run();

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using PluginHost;
+
+namespace Plugins.Tests
+{
+    /// <summary>
+    /// The PluginHost app with its own commands.json and data.json, listening on a free loopback port, with a
+    /// temp folder for files and uploads.
+    /// </summary>
+    public sealed class TestHost : IAsyncDisposable
+    {
+        private readonly WebApplication _app;
+
+        private TestHost(WebApplication app, string folder)
+        {
+            _app = app;
+            Folder = folder;
+            BaseUrl = app.Urls.First() + "/";
+            Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(BaseUrl) };
+        }
+
+        public string Folder { get; }
+
+        public string BaseUrl { get; }
+
+        public HttpClient Client { get; }
+
+        public static async Task<TestHost> StartAsync(params string[] settings)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "plugins-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var args = new[] { "--urls=http://127.0.0.1:0", "--UploadFolder=" + folder }.Concat(settings).ToArray();
+            var app = PluginHostApp.Build(args, AppContext.BaseDirectory);
+            await app.StartAsync();
+            return new TestHost(app, folder);
+        }
+
+        public string PathOf(string name) => Path.Combine(Folder, name);
+
+        public async Task<JObject> PostAsync(string command, params (string Name, string Value)[] form)
+        {
+            var response = await Client.PostAsync("ServerCommand/" + command,
+                new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Name, f.Value))));
+            return JObject.Parse(await response.Content.ReadAsStringAsync());
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            Client.Dispose();
+            await _app.DisposeAsync();
+            Directory.Delete(Folder, true);
+        }
+    }
+}
