@@ -1,5 +1,3 @@
-using GrapeCity.CommandSetting;
-using GrapeCity.Forguncy.CellTypes;
 using GrapeCity.Forguncy.Commands;
 using GrapeCity.Forguncy.Plugin;
 using ImportExportCSV.Common;
