@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Threading.Tasks;
 using System.Web;
 
@@ -73,7 +74,7 @@ namespace PostDataToWebApi
 
         public IEnumerable<LocatedObject<object>> EnumFormulaReferObject(LocationIndicator location, DataItem dataItem)
         {
-            if (dataItem.DataItemType == DataItemType.Value)
+            if (dataItem.DataItemType == DataItemType.ValueOrFormula)
             {
                 if (dataItem.Data is IFormulaReferObject i)
                 {
@@ -195,7 +196,7 @@ namespace PostDataToWebApi
                 Value = dataItem.Name
             };
 
-            if (dataItem.DataItemType == DataItemType.Value)
+            if (dataItem.DataItemType == DataItemType.ValueOrFormula)
             {
                 yield return new FindResultItem()
                 {
@@ -431,7 +432,7 @@ namespace PostDataToWebApi
         private HttpContent GetPostDataContent(IServerCommandExecuteContext dataContext, HttpClient httpClient)
         {
             HttpContent httpContent = null;
-            if (PostData.DataItemType == DataItemType.Value)
+            if (PostData.DataItemType == DataItemType.ValueOrFormula)
             {
                 httpContent = JsonContent.Create(EvaluateItemData(dataContext, PostData));
             }
@@ -547,7 +548,7 @@ namespace PostDataToWebApi
 
         private string GetQueryString(IServerCommandExecuteContext dataContext)
         {
-            if (PostData.DataItemType == DataItemType.Value)
+            if (PostData.DataItemType == DataItemType.ValueOrFormula)
             {
                 return GetStringFromSimpleData(EvaluateItemData(dataContext, PostData));
             }
@@ -612,7 +613,7 @@ namespace PostDataToWebApi
             List<object> items = new List<object>();
             if (arrayData.Data != null)
             {
-                if (arrayData.CountMode == ArrayCountMode.All)
+                if (arrayData.CountMode == ArrayCountMode.Auto)
                 {
                     foreach (DataItem item in arrayData.Data)
                     {

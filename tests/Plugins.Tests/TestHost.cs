@@ -32,12 +32,25 @@ namespace Plugins.Tests
 
         public HttpClient Client { get; }
 
-        public static async Task<TestHost> StartAsync(params string[] settings)
+        public static Task<TestHost> StartAsync(params string[] settings) => StartAsync(null, settings);
+
+        /// <summary>
+        /// Starts the host with the commands of its commands.json and the given ones.
+        /// </summary>
+        public static async Task<TestHost> StartAsync(JObject commands, params string[] settings)
         {
             var folder = Path.Combine(Path.GetTempPath(), "plugins-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            var root = Path.Combine(folder, "host");
+            Directory.CreateDirectory(root);
+            foreach (var file in new[] { "appsettings.json", "data.json" })
+            {
+                File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(root, file));
+            }
+            var allCommands = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "commands.json")));
+            allCommands.Merge(commands);
+            File.WriteAllText(Path.Combine(root, "commands.json"), allCommands.ToString());
             var args = new[] { "--urls=http://127.0.0.1:0", "--UploadFolder=" + folder }.Concat(settings).ToArray();
-            var app = PluginHostApp.Build(args, AppContext.BaseDirectory);
+            var app = PluginHostApp.Build(args, root);
             await app.StartAsync();
             return new TestHost(app, folder);
         }

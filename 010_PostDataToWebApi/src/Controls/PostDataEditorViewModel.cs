@@ -1,4 +1,5 @@
 using GrapeCity.Forguncy.Commands;
+using ImportExportCSV.Controls;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -151,7 +152,7 @@ namespace PostDataToWebApi.Controls
             }
         }
 
-        public FormulaProperty WebUrl { get; } = new FormulaProperty("WebUrl", null);
+        public FormularPropertyBase WebUrl { get; } = new FormularPropertyBase("WebUrl");
 
         /// <summary>
         /// Order matters: the Model getter and setter use index 0 for success and index 1 for

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ImportExportCSV.Controls;
 
 namespace PostDataToWebApi.Controls
 {
@@ -8,8 +9,8 @@ namespace PostDataToWebApi.Controls
         /// <summary>
         /// Suggested header names for the Type field.
         /// </summary>
-        static readonly List<object> HeaderTypeList = new List<object>() { "Authorization", "Content-Type" };
-        public FormulaProperty Type { get; set; } = new FormulaProperty("Type", HeaderTypeList);
-        public FormulaProperty Value { get ; set; } = new FormulaProperty("Value", null);
+        static readonly List<string> HeaderTypeList = new List<string>() { "Authorization", "Content-Type" };
+        public FormularPropertyBase Type { get; set; } = new FormularPropertyBase("Type") { RecommendedValues = HeaderTypeList };
+        public FormularPropertyBase Value { get ; set; } = new FormularPropertyBase("Value");
     }
 }

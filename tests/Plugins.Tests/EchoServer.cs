@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
+
+namespace Plugins.Tests
+{
+    /// <summary>
+    /// A loopback HTTP peer: /echo answers with what it received, /text, /file and /fail with fixed kinds of answer.
+    /// </summary>
+    public sealed class EchoServer : IAsyncDisposable
+    {
+        private readonly WebApplication _app;
+
+        private EchoServer(WebApplication app)
+        {
+            _app = app;
+            BaseUrl = app.Urls.First() + "/";
+        }
+
+        public string BaseUrl { get; }
+
+        public static async Task<EchoServer> StartAsync()
+        {
+            var builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseUrls("http://127.0.0.1:0");
+            var app = builder.Build();
+            app.Map("/echo", async context =>
+            {
+                var request = context.Request;
+                var echo = new JObject
+                {
+                    ["method"] = request.Method,
+                    ["query"] = request.QueryString.Value,
+                    ["contentType"] = request.ContentType,
+                    ["authorization"] = request.Headers.Authorization.ToString(),
+                    ["custom"] = request.Headers["X-Custom"].ToString(),
+                    ["body"] = await new StreamReader(request.Body).ReadToEndAsync()
+                };
+                context.Response.ContentType = "application/json";
+                await context.Response.WriteAsync(echo.ToString());
+            });
+            app.Map("/text", context =>
+            {
+                context.Response.ContentType = "text/plain";
+                return context.Response.WriteAsync("plain answer");
+            });
+            app.Map("/file", async context =>
+            {
+                context.Response.ContentType = "application/octet-stream";
+                await context.Response.Body.WriteAsync(new byte[] { 1, 2, 3 });
+            });
+            app.Map("/fail", context =>
+            {
+                context.Response.StatusCode = StatusCodes.Status400BadRequest;
+                return context.Response.WriteAsync("bad input");
+            });
+            await app.StartAsync();
+            return new EchoServer(app);
+        }
+
+        public ValueTask DisposeAsync() => _app.DisposeAsync();
+    }
+}
