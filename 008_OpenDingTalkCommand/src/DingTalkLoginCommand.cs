@@ -55,7 +55,7 @@ namespace OpenDingTalkCommand
         /// </summary>
         public async Task<ExecuteResult> ExecuteAsync(IServerCommandExecuteContext dataContext)
         {
-            if (dataContext.UserInfos.AuthenticationMode != GrapeCity.Forguncy.ServerApi.AuthMode.Normal)
+            if (dataContext.UserInfos.AuthenticationMode != GrapeCity.Forguncy.ServerApi.AuthMode.Forms)
             {
                 return new ExecuteResult
                 {
@@ -181,7 +181,8 @@ namespace OpenDingTalkCommand
                     userInfo.unionid,
                     Guid.NewGuid().ToString().Substring(0, 14) + "1_a", //构造一个符合强密码格式的密码
                     "example@example.com", //ORT用户表要求有邮箱，但是本模式里不需要使用邮箱，凑个格式。
-                    userInfo.nick
+                    userInfo.nick,
+                    null
                 );
             }
             else
@@ -193,7 +194,7 @@ namespace OpenDingTalkCommand
                     return;
                 }
 
-                await userInfos.UpdateUserAsync(userInfo.unionid, userInOrt.Email, userInfo.nick);
+                await userInfos.UpdateUserAsync(userInfo.unionid, userInOrt.Email, userInfo.nick, null);
             }
         }
 

@@ -18,6 +18,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using OpenApis;
 using ServerDesignerCommon.Services;
 
 namespace PluginHost
@@ -61,6 +62,8 @@ namespace PluginHost
 
             app.MapMethods("/ServerApi/{className}/{methodName}", new[] { "GET", "POST" }, (HttpContext context, string className, string methodName) =>
                 CallServerApiAsync(context, apiTypes.GetValueOrDefault(className), methodName));
+
+            app.MapDingTalkOpenApi("/dingtalk/");
 
             app.MapGet("/DownloadFile/DownloadForPlugin", async (HttpContext context, string guid, string fileName) =>
             {
@@ -193,7 +196,7 @@ namespace PluginHost
     /// <summary>
     /// Sends requests for an outside API base to the address configured for it (the local stand-in).
     /// </summary>
-    internal class RedirectWebRequestCreate : IWebRequestCreate
+    public class RedirectWebRequestCreate : IWebRequestCreate
     {
         private readonly string _from;
         private readonly string _to;

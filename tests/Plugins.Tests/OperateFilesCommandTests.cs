@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -108,8 +107,7 @@ namespace Plugins.Tests
             await using var host = await TestHost.StartAsync();
             File.WriteAllText(host.PathOf("a.txt"), "content");
 
-            var response = await host.Client.PostAsync("ServerCommand/DownloadFile",
-                new FormUrlEncodedContent(new Dictionary<string, string> { ["FilePath"] = host.PathOf("a.txt") }));
+            var response = await host.PostFormAsync("DownloadFile", ("FilePath", host.PathOf("a.txt")));
             var redirect = response.Headers.GetValues("fgc_redirect").Single();
 
             Assert.StartsWith("DownloadFile/DownloadForPlugin?guid=", redirect);

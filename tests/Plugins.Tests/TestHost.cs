@@ -4,8 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using System.Net;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Newtonsoft.Json.Linq;
+using OpenApis;
 using PluginHost;
 
 namespace Plugins.Tests
@@ -18,6 +21,21 @@ namespace Plugins.Tests
     {
         private readonly WebApplication _app;
 
+        /// <summary>
+        /// The outside APIs' stand-ins, served once for the whole test run; the redirects point there before any
+        /// host registers its own.
+        /// </summary>
+        static TestHost()
+        {
+            var builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseUrls("http://127.0.0.1:0");
+            var openApis = builder.Build();
+            openApis.MapDingTalkOpenApi("/dingtalk/");
+            openApis.StartAsync().GetAwaiter().GetResult();
+            var url = openApis.Urls.First();
+            WebRequest.RegisterPrefix("https://oapi.dingtalk.com/", new RedirectWebRequestCreate("https://oapi.dingtalk.com/", url + "/dingtalk/"));
+        }
+
         private TestHost(WebApplication app, string folder)
         {
             _app = app;
@@ -25,6 +43,8 @@ namespace Plugins.Tests
             BaseUrl = app.Urls.First() + "/";
             Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(BaseUrl) };
         }
+
+        public IServiceProvider Services => _app.Services;
 
         public string Folder { get; }
 
@@ -57,11 +77,21 @@ namespace Plugins.Tests
 
         public string PathOf(string name) => Path.Combine(Folder, name);
 
+        public Task<HttpResponseMessage> PostFormAsync(string command, params (string Name, string Value)[] form)
+        {
+            return Client.PostAsync("ServerCommand/" + command,
+                new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Name, f.Value))));
+        }
+
         public async Task<JObject> PostAsync(string command, params (string Name, string Value)[] form)
         {
-            var response = await Client.PostAsync("ServerCommand/" + command,
-                new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Name, f.Value))));
+            var response = await PostFormAsync(command, form);
             return JObject.Parse(await response.Content.ReadAsStringAsync());
+        }
+
+        public async Task<HttpResponseMessage> GetAsync(string command, string query)
+        {
+            return await Client.GetAsync("ServerCommand/" + command + query);
         }
 
         public async ValueTask DisposeAsync()
