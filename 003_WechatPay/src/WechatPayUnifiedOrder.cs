@@ -1,7 +1,5 @@
-using Forguncy.Commands;
 using GrapeCity.Forguncy.Commands;
-using GrapeCity.Forguncy.Extensibility;
-using GrapeCity.Forguncy.Workspace;
+using OpenDingTalkCommand;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
