@@ -64,6 +64,7 @@ namespace PluginHost
                 CallServerApiAsync(context, apiTypes.GetValueOrDefault(className), methodName));
 
             app.MapDingTalkOpenApi("/dingtalk/");
+            app.MapBaiduAiOpenApi("/baidu/", config.GetSection("BaiduAiClients").Get<Dictionary<string, string>>() ?? new Dictionary<string, string>());
 
             app.MapGet("/DownloadFile/DownloadForPlugin", async (HttpContext context, string guid, string fileName) =>
             {

@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 namespace Plugins.Tests
 {
     /// <summary>
-    /// A loopback HTTP peer: /echo answers with what it received, /text, /file and /fail with fixed kinds of answer.
+    /// A loopback HTTP peer: /echo answers with what it received, /text, /image (text lines), /file and /fail with fixed kinds of answer.
     /// </summary>
     public sealed class EchoServer : IAsyncDisposable
     {
@@ -49,6 +49,7 @@ namespace Plugins.Tests
                 context.Response.ContentType = "text/plain";
                 return context.Response.WriteAsync("plain answer");
             });
+            app.Map("/image", context => context.Response.WriteAsync("姓名:张三\n住址:北京市"));
             app.Map("/file", async context =>
             {
                 context.Response.ContentType = "application/octet-stream";

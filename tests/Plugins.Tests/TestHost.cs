@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json.Linq;
 using OpenApis;
 using PluginHost;
@@ -27,13 +28,15 @@ namespace Plugins.Tests
         /// </summary>
         static TestHost()
         {
-            var builder = WebApplication.CreateBuilder();
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.WebHost.UseUrls("http://127.0.0.1:0");
             var openApis = builder.Build();
             openApis.MapDingTalkOpenApi("/dingtalk/");
+            openApis.MapBaiduAiOpenApi("/baidu/", builder.Configuration.GetSection("BaiduAiClients").Get<Dictionary<string, string>>());
             openApis.StartAsync().GetAwaiter().GetResult();
             var url = openApis.Urls.First();
             WebRequest.RegisterPrefix("https://oapi.dingtalk.com/", new RedirectWebRequestCreate("https://oapi.dingtalk.com/", url + "/dingtalk/"));
+            WebRequest.RegisterPrefix("https://aip.baidubce.com/", new RedirectWebRequestCreate("https://aip.baidubce.com/", url + "/baidu/"));
         }
 
         private TestHost(WebApplication app, string folder)
