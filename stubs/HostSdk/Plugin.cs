@@ -12,10 +12,7 @@ namespace GrapeCity.Forguncy.Plugin
     {
         public IconAttribute(string iconPath)
         {
-            IconPath = iconPath;
         }
-
-        public string IconPath { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -23,10 +20,7 @@ namespace GrapeCity.Forguncy.Plugin
     {
         public OrderWeightAttribute(int orderWeight)
         {
-            OrderWeight = orderWeight;
         }
-
-        public int OrderWeight { get; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]

@@ -25,10 +25,7 @@ namespace Senparc.Weixin.TenPay
 {
     public enum TenPayV3Type
     {
-        JSAPI,
-        NATIVE,
-        APP,
-        MWEB
+        JSAPI
     }
 }
 
@@ -99,15 +96,9 @@ namespace Senparc.Weixin.TenPay.V3
 
         public string result_code { get; set; }
 
-        public string appid { get; set; }
-
-        public string mch_id { get; set; }
-
         public string nonce_str { get; set; }
 
         public string prepay_id { get; set; }
-
-        public string trade_type { get; set; }
     }
 
     public static class TenPayV3
@@ -144,11 +135,8 @@ namespace Senparc.Weixin.TenPay.V3
                 return_code = "SUCCESS",
                 return_msg = "OK",
                 result_code = "SUCCESS",
-                appid = order["appid"],
-                mch_id = order["mch_id"],
                 nonce_str = TenPayV3Util.GetNoncestr(),
-                prepay_id = prepayId,
-                trade_type = order["trade_type"]
+                prepay_id = prepayId
             };
         }
 
