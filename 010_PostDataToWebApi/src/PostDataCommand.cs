@@ -169,7 +169,8 @@ namespace PostDataToWebApi
 
             yield return new FindResultItem()
             {
-                Location = location.AppendProperty(Resources.LocationIndicator_NewParameter)
+                Location = location.AppendProperty(Resources.LocationIndicator_NewParameter),
+                Value = NewParameter
             };
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the host platform's command SDK (GrapeCity.Forguncy.Commands): the command base class,
+// Stand-in for the host platform's command SDK: the command base class,
 // command scopes, results, the server-side execution context and the designer-side contracts the parts use.
 using System;
 using System.Collections.Generic;

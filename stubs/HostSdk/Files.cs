@@ -1,5 +1,5 @@
-// Stand-in for the host platform's file helpers (Forguncy.Common.FileUtilities) and its server file service
-// contract (ServerDesignerCommon.Services.IServerFileService), whose implementation the host hands in.
+// Stand-in for the host platform's file helpers and its server file service
+// contract, whose implementation the host hands in.
 using System;
 using System.Collections.Generic;
 using System.IO;

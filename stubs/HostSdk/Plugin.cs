@@ -1,4 +1,4 @@
-// Stand-in for the host platform's plug-in SDK (GrapeCity.Forguncy.Plugin): the designer attributes, the
+// Stand-in for the host platform's plug-in SDK: the designer attributes, the
 // formula-reference and search contracts, and the clone helper the parts use.
 using System;
 using System.Collections.Generic;

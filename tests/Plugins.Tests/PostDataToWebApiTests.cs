@@ -229,6 +229,7 @@ namespace Plugins.Tests
             }, formulas);
             Assert.Contains(("请求数据/值/rows/值/第1项/列名", "Col"), searchable);
             Assert.Contains(("Authorization/请求头类型", "Authorization"), searchable);
+            Assert.Contains(("结果保存到参数", "Result"), searchable);
             Assert.Equal("=Url", searchable[0].Value);
             Assert.Equal("Result", ((IServerCommandParamGenerator)command).GetGenerateParams().Single().ParamName);
         }
