@@ -24,12 +24,11 @@ namespace PluginHost
 
         public bool Exists(string key) => Get(key) != null;
 
-        public bool Add(string key, object value) => Add(key, value, TimeSpan.MaxValue);
+        public bool Add(string key, object value) => throw new NotSupportedException();
 
         public bool Add(string key, object value, TimeSpan expiresIn)
         {
-            var expires = expiresIn == TimeSpan.MaxValue ? DateTime.MaxValue : DateTime.UtcNow + expiresIn;
-            _items[key] = (value, expires);
+            _items[key] = (value, DateTime.UtcNow + expiresIn);
             return true;
         }
 
