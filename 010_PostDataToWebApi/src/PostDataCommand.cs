@@ -11,6 +11,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Net.Security;
 using System.Threading.Tasks;
 using System.Web;
 
@@ -283,7 +284,7 @@ namespace PostDataToWebApi
                 string queryString = GetQueryString(dataContext);
                 if (!string.IsNullOrEmpty(queryString))
                 {
-                    targetUrl = uri.GetLeftPart(UriPartial.Path) + "?" + queryString;
+                    targetUrl = uri.GetLeftPart(UriPartial.Query) + (string.IsNullOrEmpty(uri.Query) ? "?" : "&") + queryString;
                 }
             }
 
@@ -303,10 +304,10 @@ namespace PostDataToWebApi
             _ = dataContext.Log.AppendLine(Resources.Log_HttpMethodIs, Method.ToString());
             HttpResponseMessage httpResponseMessage = null;
 
-            // 为了能够通过https访问没有可用SSL证书的地址，务必设置ServerCertificateCustomValidationCallback
+            // 只接受通过校验的服务器证书
             var httpMessageHandler = new HttpClientHandler
             {
-                ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => true,
+                ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => errors == SslPolicyErrors.None,
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
             };
             using (HttpClient httpClient = new HttpClient(httpMessageHandler))
@@ -457,7 +458,7 @@ namespace PostDataToWebApi
             {
                 if (dataContext.EvaluateFormula(h.Type)?.ToString() == "Content-Type")
                 {
-                    httpContent.Headers.ContentType = new MediaTypeHeaderValue(dataContext.EvaluateFormula(h.Value)?.ToString());
+                    httpContent?.Headers.ContentType = MediaTypeHeaderValue.Parse(dataContext.EvaluateFormula(h.Value)?.ToString());
                 }
                 else
                 {
@@ -624,7 +625,7 @@ namespace PostDataToWebApi
                 else if (arrayData.CountMode == ArrayCountMode.Count)
                 {
                     List<DataItem> list = arrayData.Data.ToList();
-                    if (int.TryParse(arrayData.Count as string, out int num))
+                    if (int.TryParse(dataContext.EvaluateFormula(arrayData.Count)?.ToString(), out int num))
                     {
                         for (var i = 0; i < num; i++)
                         {

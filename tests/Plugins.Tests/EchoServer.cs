@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -24,10 +27,19 @@ namespace Plugins.Tests
 
         public string BaseUrl { get; }
 
-        public static async Task<EchoServer> StartAsync()
+        /// <summary>
+        /// With https, the peer shows a self-signed certificate that no client trusts.
+        /// </summary>
+        public static async Task<EchoServer> StartAsync(bool https = false)
         {
             var builder = WebApplication.CreateBuilder();
             builder.WebHost.UseUrls("http://127.0.0.1:0");
+            if (https)
+            {
+                var request = new CertificateRequest("CN=127.0.0.1", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+                builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, 0, listen => listen.UseHttps(certificate)));
+            }
             var app = builder.Build();
             app.Map("/echo", async context =>
             {

@@ -81,10 +81,10 @@ namespace Plugins.Tests
             await using var peer = await EchoServer.StartAsync();
             var array = Item(null, "Array", Container("Array", false, Item(null, "ValueOrFormula", "=First"), Item(null, "ValueOrFormula", "b")));
             array["Data"]["CountMode"] = "Count";
-            array["Data"]["Count"] = "3";
+            array["Data"]["Count"] = "=Count";
 
             var value = await RunAsync(Command("PUT", Item(null, "ValueOrFormula", "=Name")), ("Url", peer.BaseUrl + "echo"), ("Name", "Ann"));
-            var list = await RunAsync(Command("PUT", array), ("Url", peer.BaseUrl + "echo"), ("First", "a"));
+            var list = await RunAsync(Command("PUT", array), ("Url", peer.BaseUrl + "echo"), ("First", "a"), ("Count", "3"));
 
             Assert.Equal("PUT", (string)value["Parameters"]["Result"]["method"]);
             Assert.Equal("\"Ann\"", (string)value["Parameters"]["Result"]["body"]);
@@ -98,11 +98,11 @@ namespace Plugins.Tests
         {
             await using var peer = await EchoServer.StartAsync();
 
-            var result = await RunAsync(Command(method, Body(false)), ("Url", peer.BaseUrl + "echo?dropped=1"), ("Name", "Ann"), ("First", "a"));
+            var result = await RunAsync(Command(method, Body(false)), ("Url", peer.BaseUrl + "echo?page=2"), ("Name", "Ann"), ("First", "a"));
 
             var echo = result["Parameters"]["Result"];
             Assert.Equal(method, (string)echo["method"]);
-            Assert.Equal("?name=Ann&tags%5b%5d=a&tags%5b%5d=second&address%5bcity%5d=Paris", (string)echo["query"]);
+            Assert.Equal("?page=2&name=Ann&tags%5b%5d=a&tags%5b%5d=second&address%5bcity%5d=Paris", (string)echo["query"]);
             Assert.Equal("", (string)echo["body"]);
         }
 
@@ -114,7 +114,7 @@ namespace Plugins.Tests
             {
                 new JObject { ["Type"] = "Authorization", ["Value"] = "=Token" },
                 new JObject { ["Type"] = "X-Custom", ["Value"] = "custom value" },
-                new JObject { ["Type"] = "Content-Type", ["Value"] = "text/json" }
+                new JObject { ["Type"] = "Content-Type", ["Value"] = "text/json; charset=utf-8" }
             };
 
             var result = await RunAsync(Command("POST", Body(true), header: header), ("Url", peer.BaseUrl + "echo"), ("Token", "Bearer abc"));
@@ -122,7 +122,7 @@ namespace Plugins.Tests
             var echo = result["Parameters"]["Result"];
             Assert.Equal("Bearer abc", (string)echo["authorization"]);
             Assert.Equal("custom value", (string)echo["custom"]);
-            Assert.Equal("text/json", (string)echo["contentType"]);
+            Assert.Equal("text/json; charset=utf-8", (string)echo["contentType"]);
         }
 
         [Fact]
@@ -154,6 +154,18 @@ namespace Plugins.Tests
 
             Assert.Equal(400, (int)result["ErrCode"]);
             Assert.Equal("bad input", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task AServerWhoseCertificateFailsValidationIsNotSentTo()
+        {
+            await using var peer = await EchoServer.StartAsync(https: true);
+
+            var result = await RunAsync(Command("POST", Body(true)), ("Url", peer.BaseUrl + "echo"), ("Name", "Ann"));
+
+            Assert.StartsWith("https://", peer.BaseUrl);
+            Assert.Equal(500, (int)result["ErrCode"]);
+            Assert.Null(result["Parameters"]["Result"]);
         }
 
         [Fact]
