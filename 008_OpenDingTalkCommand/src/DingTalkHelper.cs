@@ -4,12 +4,15 @@ using System.Net;
 using System.Net.Security;
 using GrapeCity.Forguncy.Commands;
 using GrapeCity.Forguncy.ServerApi;
+using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 
 namespace OpenDingTalkCommand
 {
     class DingTalkHelper
     {
+        private const string StateCookieName = "DingTalkLoginState";
+
         /// <summary>
         /// The code parameter is not used; the token depends only on the app id and secret.
         /// </summary>
@@ -124,24 +127,26 @@ namespace OpenDingTalkCommand
             cacheService.Remove(guid);
         }
 
-        internal static string CreateState(ICacheService cacheService)
+        internal static string CreateState(ICacheService cacheService, HttpContext context)
         {
             string key = Guid.NewGuid().ToString();
             // The state maps to itself for 5 minutes; CheckState needs the stored value to equal
-            // the key.
+            // the key, and the state cookie of the browser that started the login to hold it.
             cacheService.Add(key, key, TimeSpan.FromMinutes(5));
+            context.Response.Cookies.Append(StateCookieName, key, new CookieOptions { HttpOnly = true, Secure = context.Request.IsHttps, SameSite = SameSiteMode.Lax, MaxAge = TimeSpan.FromMinutes(5) });
             return key;
         }
 
-        internal static void CheckState(ICacheService cacheService, string state)
+        internal static void CheckState(ICacheService cacheService, HttpContext context, string state)
         {
             var value = cacheService.Get(state);
-            // A missing, expired or null state gives a non-matching value and throws. The state is
-            // not removed, so it can be reused until it expires.
-            if (!object.Equals(value, state))
+            // A missing, expired or null state, or one that another browser started, throws. The
+            // state is removed once it passes, so it can be used only once.
+            if (!object.Equals(value, state) || context.Request.Cookies[StateCookieName] != state)
             {
                 throw new Exception("状态码无效或超时");
             }
+            cacheService.Remove(state);
         }
     }
 

@@ -71,7 +71,7 @@ namespace OpenDingTalkCommand
                 code = dataContext.Parameters["code"].ToString();
 
                 string state = dataContext.Parameters["state"]?.ToString();
-                DingTalkHelper.CheckState(dataContext.CacheService, state);
+                DingTalkHelper.CheckState(dataContext.CacheService, dataContext.Context, state);
             }
 
             string baseUrl = dataContext.AppBaseUrl;
@@ -94,7 +94,7 @@ namespace OpenDingTalkCommand
 
             redirectUrl = HttpUtility.UrlEncode(redirectUrl);
             string appId = dataContext.EvaluateFormula(AppId)?.ToString();
-            string key = DingTalkHelper.CreateState(dataContext.CacheService);
+            string key = DingTalkHelper.CreateState(dataContext.CacheService, dataContext.Context);
 
             string redirect = "https://oapi.dingtalk.com/connect/qrconnect?appid=" + appId 
                 + "&response_type=code&scope=snsapi_login&state=" + key + "&redirect_uri=" + redirectUrl;

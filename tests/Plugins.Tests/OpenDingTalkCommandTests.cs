@@ -146,11 +146,19 @@ namespace Plugins.Tests
             var badState = JObject.Parse(await (await host.GetAsync("DingTalkLogin", "?code=carol&state=made-up")).Content.ReadAsStringAsync());
             var dingTalkError = JObject.Parse(await (await LoginAsync(host, "NoSecret", "carol")).Content.ReadAsStringAsync());
             var emptyCode = JObject.Parse(await (await LoginAsync(host, "DingTalkLogin", "")).Content.ReadAsStringAsync());
+            var state = HttpUtility.ParseQueryString((await host.GetAsync("DingTalkLogin", "")).Headers.Location.Query)["state"];
+            using var otherBrowser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(host.BaseUrl) };
+            var inOtherBrowser = await (await otherBrowser.GetAsync($"ServerCommand/DingTalkLogin?code=carol&state={state}")).Content.ReadAsStringAsync();
+            var inOwnBrowser = await host.GetAsync("DingTalkLogin", $"?code=carol&state={state}");
+            var usedAgain = await (await host.GetAsync("DingTalkLogin", $"?code=carol&state={state}")).Content.ReadAsStringAsync();
 
             Assert.Equal("钉钉扫码登陆命令只支持普通认证模式。", (string)windows["Message"]);
             Assert.Equal("状态码无效或超时", (string)badState["Message"]);
             Assert.Equal((40001, "invalid appid or appsecret"), ((int)dingTalkError["ErrCode"], (string)dingTalkError["Message"]));
             Assert.Equal(40078, (int)emptyCode["ErrCode"]);
+            Assert.Contains("状态码无效或超时", inOtherBrowser);
+            Assert.Equal(HttpStatusCode.Redirect, inOwnBrowser.StatusCode);
+            Assert.Contains("状态码无效或超时", usedAgain);
         }
 
         [Fact]
