@@ -173,8 +173,8 @@ namespace JsonDataSource.Control
             SelectedPair.PropertyChanged -= Item_ItemChanged;
             Pairs.Remove(SelectedPair);
 
-            // The list is never left without a row; a new blank one is added and selected.
-            if (Pairs.Count == 0)
+            // The list is never left without its trailing blank row; a new one is added and selected.
+            if (NeedAddNewPair())
             {
                 AddNewPair(selectNewItem: true);
                 return;
@@ -218,6 +218,12 @@ namespace JsonDataSource.Control
 
             var offset = moveUp ? -1 : 1;
             Pairs.Move(index, index + offset);
+
+            // A filled row moved to the end gets a blank row appended after it.
+            if (NeedAddNewPair())
+            {
+                AddNewPair();
+            }
         }
 
         public event EventHandler ItemsChanged;
