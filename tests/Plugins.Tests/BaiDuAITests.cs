@@ -21,16 +21,28 @@ namespace Plugins.Tests
         [InlineData("BankcardDemo")]
         [InlineData("BusinessLicenseDemo")]
         [InlineData("VatInvoiceDemo")]
-        public async Task EachMethodRecognizesTheImageAtTheUrl(string method)
+        public async Task EachMethodRecognizesTheImageAtAPublicUrlAndRefusesALoopbackOne(string method)
         {
             await using var peer = await EchoServer.StartAsync();
             await using var host = await TestHost.StartAsync();
-
-            var answer = await (await CallAsync(host, method, peer.BaseUrl + "image")).Content.ReadAsStringAsync();
+            var proxy = HttpClient.DefaultProxy;
+            string answer;
+            // The server reaches the public address through the peer as its web proxy.
+            HttpClient.DefaultProxy = new WebProxy(peer.BaseUrl, true);
+            try
+            {
+                answer = await (await CallAsync(host, method, "http://203.0.113.10/image")).Content.ReadAsStringAsync();
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = proxy;
+            }
+            var loopback = await (await CallAsync(host, method, peer.BaseUrl + "image")).Content.ReadAsStringAsync();
 
             Assert.Contains("\"张三\"", answer);
             Assert.Contains("\"北京市\"", answer);
             Assert.DoesNotContain("error_code", answer);
+            Assert.DoesNotContain("张三", loopback);
         }
 
         [Fact]

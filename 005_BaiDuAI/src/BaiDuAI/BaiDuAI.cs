@@ -1,6 +1,9 @@
 using GrapeCity.Forguncy.ServerApi;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Baidu.Aip.Ocr;
@@ -36,8 +39,8 @@ namespace BaiDuAI
                 client.Timeout = 60000;
 
 
-                HttpClient httpClient = new HttpClient();
-                var url = httpClient.GetAsync(img["url"]);
+                using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
                 var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
 
                 var idCardSide = img["idCardSide"];
@@ -82,8 +85,8 @@ namespace BaiDuAI
                 client.Timeout = 60000;
 
 
-                HttpClient httpClient = new HttpClient();
-                var url = httpClient.GetAsync(img["url"]);
+                using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
                 var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
 
                 var idCardSide = img["idCardSide"];
@@ -126,8 +129,8 @@ namespace BaiDuAI
                 client.Timeout = 60000;
 
 
-                HttpClient httpClient = new HttpClient();
-                var url = httpClient.GetAsync(img["url"]);
+                using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
                 var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
 
                 var idCardSide = img["idCardSide"];
@@ -171,8 +174,8 @@ namespace BaiDuAI
                 client.Timeout = 60000;
 
 
-                HttpClient httpClient = new HttpClient();
-                var url = httpClient.GetAsync(img["url"]);
+                using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
                 var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
 
               
@@ -209,8 +212,8 @@ namespace BaiDuAI
                 client.Timeout = 60000;
 
 
-                HttpClient httpClient = new HttpClient();
-                var url = httpClient.GetAsync(img["url"]);
+                using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
                 var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
 
             
@@ -248,8 +251,8 @@ namespace BaiDuAI
                 client.Timeout = 60000;
 
 
-                HttpClient httpClient = new HttpClient();
-                var url = httpClient.GetAsync(img["url"]);
+                using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
                 var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
 
                
@@ -265,6 +268,36 @@ namespace BaiDuAI
             }
         }
         
+        /// <summary>
+        /// 只下载公网地址上的图片：主机解析到本机、内网或保留地址时抛出异常；不跟随重定向，以免被转到这些地址。
+        /// </summary>
+        private static string PublicImageUrl(string url)
+        {
+            if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && Dns.GetHostAddresses(uri.DnsSafeHost).Any(IsInternalAddress))
+            {
+                throw new ArgumentException("图片地址不是公网地址：" + url);
+            }
+            return url;
+        }
+
+        private static bool IsInternalAddress(IPAddress address)
+        {
+            if (address.IsIPv4MappedToIPv6)
+            {
+                address = address.MapToIPv4();
+            }
+            if (address.AddressFamily == AddressFamily.InterNetwork)
+            {
+                var bytes = address.GetAddressBytes();
+                return bytes[0] == 0 || bytes[0] == 10 || bytes[0] == 127 || bytes[0] >= 224
+                    || (bytes[0] == 100 && bytes[1] >= 64 && bytes[1] < 128)
+                    || (bytes[0] == 169 && bytes[1] == 254)
+                    || (bytes[0] == 172 && bytes[1] >= 16 && bytes[1] < 32)
+                    || (bytes[0] == 192 && bytes[1] == 168);
+            }
+            return address.Equals(IPAddress.IPv6Any) || IPAddress.IsLoopback(address) || address.IsIPv6LinkLocal
+                || address.IsIPv6SiteLocal || address.IsIPv6UniqueLocal || address.IsIPv6Multicast;
+        }
 
     }
 }
