@@ -269,7 +269,7 @@ namespace BaiDuAI
         }
         
         /// <summary>
-        /// 只下载公网地址上的图片：主机解析到本机、内网或保留地址时抛出异常；不跟随重定向，以免被转到这些地址。
+        /// 只下载公网地址上的图片：主机解析到本机、内网或保留地址时抛出异常。下载处也不跟随重定向，以免被转到这些地址。
         /// </summary>
         private static string PublicImageUrl(string url)
         {
