@@ -23,7 +23,7 @@ namespace BaiDuAI
         {
             try
             {
-                var img = await Context.Request.ReadFormAsync();
+                var form = await Context.Request.ReadFormAsync();
                
                 var key = new ColumnValuePair
                 {
@@ -31,26 +31,26 @@ namespace BaiDuAI
                     Value = 1
                 };
 
-                var API = DataAccess.GetTableData("WebConfig", key);
+                var webConfig = DataAccess.GetTableData("WebConfig", key);
               
-                var API_KEY = API["ApiKey"].ToString();
-                var SECRET_KEY = API["SecretKey"].ToString();
+                var API_KEY = webConfig["ApiKey"].ToString();
+                var SECRET_KEY = webConfig["SecretKey"].ToString();
                 var client = new Baidu.Aip.Ocr.Ocr(API_KEY, SECRET_KEY);
                 client.Timeout = 60000;
 
 
                 using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
-                var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
+                var response = httpClient.GetAsync(PublicImageUrl(form["url"]));
+                var image = response.Result.Content.ReadAsByteArrayAsync().Result;
 
-                var idCardSide = img["idCardSide"];
+                var idCardSide = form["idCardSide"];
                 var options = new Dictionary<string, object>{
                     {"detect_direction", "true"},
                     {"detect_risk", "false"}
                 };
 
 
-                var result = client.Idcard(urlstring, idCardSide, options);
+                var result = client.Idcard(image, idCardSide, options);
                 await Context.Response.WriteAsync(result.ToString());
 
 
@@ -69,7 +69,7 @@ namespace BaiDuAI
         {
             try
             {
-                var img = Context.Request.ReadFormAsync().Result;
+                var form = Context.Request.ReadFormAsync().Result;
                 
                 var key = new ColumnValuePair
                 {
@@ -77,26 +77,25 @@ namespace BaiDuAI
                     Value = 1
                 };
 
-                var API = DataAccess.GetTableData("WebConfig", key);
+                var webConfig = DataAccess.GetTableData("WebConfig", key);
                
-                var API_KEY = API["ApiKey"].ToString();
-                var SECRET_KEY = API["SecretKey"].ToString();
+                var API_KEY = webConfig["ApiKey"].ToString();
+                var SECRET_KEY = webConfig["SecretKey"].ToString();
                 var client = new Baidu.Aip.Ocr.Ocr(API_KEY, SECRET_KEY);
                 client.Timeout = 60000;
 
 
                 using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
-                var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
+                var response = httpClient.GetAsync(PublicImageUrl(form["url"]));
+                var image = response.Result.Content.ReadAsByteArrayAsync().Result;
 
-                var idCardSide = img["idCardSide"];
                 var options = new Dictionary<string, object>{
                     {"detect_direction", "true"}
                     
                 };
 
 
-                var result = client.DrivingLicense(urlstring, options);
+                var result = client.DrivingLicense(image, options);
                 await Context.Response.WriteAsync(result.ToString());
 
 
@@ -113,7 +112,7 @@ namespace BaiDuAI
         {
             try
             {
-                var img = await Context.Request.ReadFormAsync();
+                var form = await Context.Request.ReadFormAsync();
                
                 var key = new ColumnValuePair
                 {
@@ -121,19 +120,18 @@ namespace BaiDuAI
                     Value = 1
                 };
 
-                var API = DataAccess.GetTableData("WebConfig", key);
+                var webConfig = DataAccess.GetTableData("WebConfig", key);
               
-                var API_KEY = API["ApiKey"].ToString();
-                var SECRET_KEY = API["SecretKey"].ToString();
+                var API_KEY = webConfig["ApiKey"].ToString();
+                var SECRET_KEY = webConfig["SecretKey"].ToString();
                 var client = new Baidu.Aip.Ocr.Ocr(API_KEY, SECRET_KEY);
                 client.Timeout = 60000;
 
 
                 using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
-                var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
+                var response = httpClient.GetAsync(PublicImageUrl(form["url"]));
+                var image = response.Result.Content.ReadAsByteArrayAsync().Result;
 
-                var idCardSide = img["idCardSide"];
                 var options = new Dictionary<string, object>{
                     {"detect_direction", "true"},
                     {"accuracy", "normal"}
@@ -141,7 +139,7 @@ namespace BaiDuAI
                 };
 
 
-                var result = client.VehicleLicense(urlstring, options);
+                var result = client.VehicleLicense(image, options);
                 await Context.Response.WriteAsync(result.ToString());
 
 
@@ -158,7 +156,7 @@ namespace BaiDuAI
         {
             try
             {
-                var img = Context.Request.ReadFormAsync().Result;
+                var form = Context.Request.ReadFormAsync().Result;
                
                 var key = new ColumnValuePair
                 {
@@ -166,20 +164,20 @@ namespace BaiDuAI
                     Value = 1
                 };
 
-                var API = DataAccess.GetTableData("WebConfig", key);
+                var webConfig = DataAccess.GetTableData("WebConfig", key);
                 
-                var API_KEY = API["ApiKey"].ToString();
-                var SECRET_KEY = API["SecretKey"].ToString();
+                var API_KEY = webConfig["ApiKey"].ToString();
+                var SECRET_KEY = webConfig["SecretKey"].ToString();
                 var client = new Baidu.Aip.Ocr.Ocr(API_KEY, SECRET_KEY);
                 client.Timeout = 60000;
 
 
                 using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
-                var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
+                var response = httpClient.GetAsync(PublicImageUrl(form["url"]));
+                var image = response.Result.Content.ReadAsByteArrayAsync().Result;
 
               
-                var result = client.Bankcard(urlstring);
+                var result = client.Bankcard(image);
                 await Context.Response.WriteAsync(result.ToString());
 
 
@@ -196,7 +194,7 @@ namespace BaiDuAI
         {
             try
             {
-                var img = Context.Request.ReadFormAsync().Result;
+                var form = Context.Request.ReadFormAsync().Result;
               
                 var key = new ColumnValuePair
                 {
@@ -204,20 +202,20 @@ namespace BaiDuAI
                     Value = 1
                 };
 
-                var API = DataAccess.GetTableData("WebConfig", key);
+                var webConfig = DataAccess.GetTableData("WebConfig", key);
                
-                var API_KEY = API["ApiKey"].ToString();
-                var SECRET_KEY = API["SecretKey"].ToString();
+                var API_KEY = webConfig["ApiKey"].ToString();
+                var SECRET_KEY = webConfig["SecretKey"].ToString();
                 var client = new Baidu.Aip.Ocr.Ocr(API_KEY, SECRET_KEY);
                 client.Timeout = 60000;
 
 
                 using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
-                var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
+                var response = httpClient.GetAsync(PublicImageUrl(form["url"]));
+                var image = response.Result.Content.ReadAsByteArrayAsync().Result;
 
             
-                var result = client.BusinessLicense(urlstring);
+                var result = client.BusinessLicense(image);
                 await Context.Response.WriteAsync(result.ToString());
 
 
@@ -235,7 +233,7 @@ namespace BaiDuAI
         {
             try
             {
-                var img = Context.Request.ReadFormAsync().Result;
+                var form = Context.Request.ReadFormAsync().Result;
                
                 var key = new ColumnValuePair
                 {
@@ -243,20 +241,20 @@ namespace BaiDuAI
                     Value = 1
                 };
 
-                var API = DataAccess.GetTableData("WebConfig", key);
+                var webConfig = DataAccess.GetTableData("WebConfig", key);
                
-                var API_KEY = API["ApiKey"].ToString();
-                var SECRET_KEY = API["SecretKey"].ToString();
+                var API_KEY = webConfig["ApiKey"].ToString();
+                var SECRET_KEY = webConfig["SecretKey"].ToString();
                 var client = new Baidu.Aip.Ocr.Ocr(API_KEY, SECRET_KEY);
                 client.Timeout = 60000;
 
 
                 using HttpClient httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-                var url = httpClient.GetAsync(PublicImageUrl(img["url"]));
-                var urlstring = url.Result.Content.ReadAsByteArrayAsync().Result;
+                var response = httpClient.GetAsync(PublicImageUrl(form["url"]));
+                var image = response.Result.Content.ReadAsByteArrayAsync().Result;
 
                
-                var result = client.VatInvoice(urlstring);
+                var result = client.VatInvoice(image);
                 await Context.Response.WriteAsync(result.ToString());
 
 
