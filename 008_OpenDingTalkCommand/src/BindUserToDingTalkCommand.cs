@@ -72,8 +72,7 @@ namespace OpenDingTalkCommand
             }
             // Credentials are validated before the cache is read, so a wrong password leaves the
             // cached token unused and still valid.
-            bool validate = await dataContext.UserInfos.ValidateAsync(userName, password);
-            if (!validate)
+            if (!await dataContext.UserInfos.ValidateAsync(userName, password))
             {
                 return new ExecuteResult
                 {
@@ -84,8 +83,8 @@ namespace OpenDingTalkCommand
 
             // Error code 3 is shared with the bad-password case, so callers cannot tell an expired
             // token from wrong credentials by code alone.
-            CacheInfo userInfoResult = DingTalkHelper.GetUserFromDingTalkUserToken(dataContext.CacheService, tokenGUID);
-            if (userInfoResult == null)
+            CacheInfo cacheInfo = DingTalkHelper.GetUserFromDingTalkUserToken(dataContext.CacheService, tokenGUID);
+            if (cacheInfo == null)
             {
                 return new ExecuteResult
                 {
@@ -95,23 +94,23 @@ namespace OpenDingTalkCommand
             }
 
             GrapeCity.Forguncy.ServerApi.UserInfo userInfo = dataContext.UserInfos.GetUserInfo(userName);
-            Dictionary<string, string> extendedProperies = new Dictionary<string, string>();
+            Dictionary<string, string> extendedProperties = new Dictionary<string, string>();
             // The column names come from the login command captured in the cache entry, not from
             // this command's own properties.
-            extendedProperies[userInfoResult.Command.UnionidColumn] = userInfoResult.UserInfo.user_info.unionid;
-            string nickName = userInfoResult.UserInfo.user_info.nick;
+            extendedProperties[cacheInfo.Command.UnionidColumn] = cacheInfo.UserInfo.user_info.unionid;
+            string nickName = cacheInfo.UserInfo.user_info.nick;
 
             // With no nickname column configured, the nickname replaces the user's full name;
             // otherwise it goes to that column and the full name is kept.
-            if(string.IsNullOrEmpty(userInfoResult.Command.NickNameColumn))
+            if(string.IsNullOrEmpty(cacheInfo.Command.NickNameColumn))
             {
-                await dataContext.UserInfos.UpdateUserAsync(userName, userInfo.Email, nickName, extendedProperies);
+                await dataContext.UserInfos.UpdateUserAsync(userName, userInfo.Email, nickName, extendedProperties);
             }
             else
             {
-                extendedProperies[userInfoResult.Command.NickNameColumn] = nickName;
+                extendedProperties[cacheInfo.Command.NickNameColumn] = nickName;
 
-                await dataContext.UserInfos.UpdateUserAsync(userName, userInfo.Email, userInfo.FullName, extendedProperies);
+                await dataContext.UserInfos.UpdateUserAsync(userName, userInfo.Email, userInfo.FullName, extendedProperties);
             }
 
             await dataContext.UserInfos.LoginAsync(dataContext.Context, userName, false);

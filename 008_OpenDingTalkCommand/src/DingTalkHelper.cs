@@ -24,7 +24,7 @@ namespace OpenDingTalkCommand
             // The id and secret are appended without URL encoding, so characters like & or = in
             // them would change the query.
             string url = "https://oapi.dingtalk.com/sns/gettoken?appid=" + appId + "&appsecret=" + appSecret;
-            return Reqest<GetAccessTokenResult>(url, null, false);
+            return Request<GetAccessTokenResult>(url, null, false);
         }
 
         public static GetPersistentCodeResult GetPersistentCode(IServerCommandExecuteContext dataContext,  string code, string accessToken)
@@ -35,7 +35,7 @@ namespace OpenDingTalkCommand
             {
                 tmp_auth_code = code
             };
-            return Reqest<GetPersistentCodeResult>(url, param);
+            return Request<GetPersistentCodeResult>(url, param);
         }
 
         public static GetSNSTokenResult GetSnsToken(IServerCommandExecuteContext dataContext, string openid, string persistent_code, string accessToken)
@@ -47,20 +47,20 @@ namespace OpenDingTalkCommand
                 openid = openid,
                 persistent_code = persistent_code
             };
-            return Reqest<GetSNSTokenResult>(url, param);
+            return Request<GetSNSTokenResult>(url, param);
         }
 
         public static UserInfoResult GetUserInfo(IServerCommandExecuteContext dataContext, string sns_token)
         {
             string url = "https://oapi.dingtalk.com/sns/getuserinfo?sns_token=" + sns_token;
-            return Reqest<UserInfoResult>(url, null, false);
+            return Request<UserInfoResult>(url, null, false);
         }
 
         /// <summary>
         /// Sends a GET, or a JSON POST when post is true, and deserializes the body into T; a POST
         /// with null param sends no body.
         /// </summary>
-        public static T Reqest<T>(string url, object param, bool post = true)
+        public static T Request<T>(string url, object param, bool post = true)
             where T : Result
         {
             // This changes process-wide TLS settings, not just this request's, and affects every
@@ -104,16 +104,15 @@ namespace OpenDingTalkCommand
 
             using (var streamReader = new StreamReader(response.GetResponseStream()))
             {
-                var res = JsonConvert.DeserializeObject<T>(streamReader.ReadToEnd());
-                return res;
+                return JsonConvert.DeserializeObject<T>(streamReader.ReadToEnd());
             }
         }
 
-        internal static void CacheDingTalkUserToken(ICacheService cacheService, string guid, CacheInfo userInfoResult)
+        internal static void CacheDingTalkUserToken(ICacheService cacheService, string guid, CacheInfo cacheInfo)
         {
             // The link token lives 20 minutes, which is how long the user has to finish linking on
             // the bind page.
-            cacheService.Add(guid, userInfoResult, TimeSpan.FromMinutes(20));
+            cacheService.Add(guid, cacheInfo, TimeSpan.FromMinutes(20));
         }
 
         internal static CacheInfo GetUserFromDingTalkUserToken(ICacheService cacheService, string guid)

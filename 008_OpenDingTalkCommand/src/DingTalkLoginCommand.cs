@@ -115,13 +115,13 @@ namespace OpenDingTalkCommand
                 return CreateErrorExecuteResult(accessResult);
             }
 
-            GetPersistentCodeResult persistantResult = DingTalkHelper.GetPersistentCode(dataContext, code, accessResult.access_token);
-            if (persistantResult.errcode != 0)
+            GetPersistentCodeResult persistentResult = DingTalkHelper.GetPersistentCode(dataContext, code, accessResult.access_token);
+            if (persistentResult.errcode != 0)
             {
-                return CreateErrorExecuteResult(persistantResult);
+                return CreateErrorExecuteResult(persistentResult);
             }
 
-            GetSNSTokenResult snsResult = DingTalkHelper.GetSnsToken(dataContext, persistantResult.openid, persistantResult.persistent_code, accessResult.access_token);
+            GetSNSTokenResult snsResult = DingTalkHelper.GetSnsToken(dataContext, persistentResult.openid, persistentResult.persistent_code, accessResult.access_token);
             if (snsResult.errcode != 0)
             {
                 return CreateErrorExecuteResult(snsResult);
