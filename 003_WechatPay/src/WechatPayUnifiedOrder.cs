@@ -154,11 +154,10 @@ namespace WechatPay
                     { "ErrCode", 0 },
                     { "Message", result.return_msg }
                 };
-                    string r = jsResult.ToString();
                     // The JSON is written straight to the HTTP response, and
                     // AllowWriteResultToResponse is false so the platform does not write a second
                     // result after it.
-                    await dataContext.Context.Response.WriteAsync(r);
+                    await dataContext.Context.Response.WriteAsync(jsResult.ToString());
                     return new ExecuteResult { ErrCode = 0, AllowWriteResultToResponse = false };
                 }
                 else
@@ -166,9 +165,9 @@ namespace WechatPay
                     // On any non-SUCCESS return or result code, the whole response object is
                     // serialized into the error message and trace, so the caller can see the
                     // service's own error fields; this path returns error code 2.
-                    string temp = JsonConvert.SerializeObject(result);
-                    Trace.WriteLine("Error: " + temp);
-                    return new ExecuteResult { ErrCode = 2, Message = temp };
+                    string resultJson = JsonConvert.SerializeObject(result);
+                    Trace.WriteLine("Error: " + resultJson);
+                    return new ExecuteResult { ErrCode = 2, Message = resultJson };
                 }
             }
             catch (Exception e)
