@@ -50,8 +50,7 @@ namespace JsonDataSource.Control
             var message = _viewModel.CheckToBeConfirmedMessage();
             if (!string.IsNullOrEmpty(message))
             {
-                var r = MessageBox.Show(message, MessageBoxTitle, MessageBoxButton.YesNo);
-                if (r == MessageBoxResult.No)
+                if (MessageBox.Show(message, MessageBoxTitle, MessageBoxButton.YesNo) == MessageBoxResult.No)
                 {
                     return false;
                 }
@@ -76,8 +75,7 @@ namespace JsonDataSource.Control
 
             window.ViewModel.JsonString = _viewModel.SampleJson;
             window.ViewModel.MessageBoxTitle = JsonDataSource.Properties.Resources.ImportJsonDataToListviewCommand_DisplayName;
-            var r = window.ShowDialog();
-            if (r == true)
+            if (window.ShowDialog() == true)
             {
                 _viewModel.SampleJson = window.ViewModel.JsonString;
                 // The JSON path is kept across the property list swap and set again so the column

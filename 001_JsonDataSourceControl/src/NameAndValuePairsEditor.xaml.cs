@@ -73,7 +73,7 @@ namespace JsonDataSource.Control
             DependencyObject parent = null;
             if (element is Visual)
             {
-                parent = VisualTreeHelper.GetParent(element as Visual);
+                parent = VisualTreeHelper.GetParent(element);
             }
 
             if (parent == null)

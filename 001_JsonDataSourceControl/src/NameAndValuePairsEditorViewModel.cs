@@ -268,8 +268,7 @@ namespace JsonDataSource.Control
                 return null;
             }
 
-            var names = ValidPairs.Select(p => p.Name).Where(n => !JsonProperties.Contains(n));
-            return names;
+            return ValidPairs.Select(p => p.Name).Where(n => !JsonProperties.Contains(n));
         }
     }
 }

@@ -42,8 +42,7 @@ namespace JsonDataSource.Control
             var message = _viewModel.CheckToBeConfirmedMessage();
             if (!string.IsNullOrEmpty(message))
             {
-                var r = MessageBox.Show(message, MessageBoxTitle, MessageBoxButton.YesNo);
-                if (r == MessageBoxResult.No)
+                if (MessageBox.Show(message, MessageBoxTitle, MessageBoxButton.YesNo) == MessageBoxResult.No)
                 {
                     return false;
                 }
@@ -68,8 +67,7 @@ namespace JsonDataSource.Control
             // JSON and its property list.
             window.ViewModel.JsonString = _viewModel.SampleJson;
             window.ViewModel.MessageBoxTitle = JsonDataSource.Properties.Resources.SetJsonDataToCellCommand_DisplayName;
-            var r = window.ShowDialog();
-            if (r == true)
+            if (window.ShowDialog() == true)
             {
                 _viewModel.SampleJson = window.ViewModel.JsonString;
                 // Setting JsonFullProperties rebuilds the property lists from JsonPath. The path

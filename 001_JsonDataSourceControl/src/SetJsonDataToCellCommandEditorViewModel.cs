@@ -234,10 +234,8 @@ namespace JsonDataSource.Control
                 return null;
             }
 
-            var message = Resources.Error_NonexistentPropertyName + System.Environment.NewLine +
+            return Resources.Error_NonexistentPropertyName + System.Environment.NewLine +
                 string.Join(System.Environment.NewLine, list);
-
-            return message;
         }
     }
 
@@ -255,7 +253,7 @@ namespace JsonDataSource.Control
 
         protected override JsonDataSourceCommandBase CreateCommand()
         {
-            var command = new SetJsonDataToCellCommand
+            return new SetJsonDataToCellCommand
             {
                 CellInfos = ListviewViewModel.ValidPairs.Select(i => new CellInfo
                 {
@@ -263,8 +261,6 @@ namespace JsonDataSource.Control
                     Cell = i.Value?.Value
                 }).ToList()
             };
-
-            return command;
         }
 
         protected override void InitByCommand(JsonDataSourceCommandBase command)
