@@ -40,7 +40,7 @@ namespace ImportExportCSV.Controls
         /// <summary>
         /// Reports false so the owner's Closed handler discards every edit made in this dialog.
         /// </summary>
-        private void CancleBtn_click(object sender, RoutedEventArgs e)
+        private void CancelBtn_click(object sender, RoutedEventArgs e)
         {
             var window = Window.GetWindow(this);
             window.DialogResult = false;

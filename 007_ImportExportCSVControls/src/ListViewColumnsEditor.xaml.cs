@@ -70,8 +70,7 @@ namespace ImportExportCSV.Controls
             // and all six are copied together.
             advanceWindow.Closed += (object s, EventArgs e) =>
             {
-                bool res = advanceWindow.DialogResult == true;
-                if (res)
+                if (advanceWindow.DialogResult == true)
                 {
                     _viewModel.ColumnDelimiter = advancedSettingEditor.ViewModel.ColumnDelimiter_Formula.Value;
                     _viewModel.LineDelimiter = advancedSettingEditor.ViewModel.LineDelimiter_Formula.Value;
