@@ -242,8 +242,7 @@ namespace OperateFilesCommand
 
         public IEnumerable<GenerateParam> GetGenerateParams()
         {
-            var parameter = new GenerateNormalParam() { ParamName = ToParameterName };
-            yield return parameter;
+            yield return new GenerateNormalParam() { ParamName = ToParameterName };
         }
     }
 
@@ -282,8 +281,7 @@ namespace OperateFilesCommand
             {
                 downloadFileName += Path.GetExtension(sourcePath);
             }
-            bool isExcelRequest = dataContext.Context.Request.Method == "POST";
-            if (isExcelRequest)
+            if (dataContext.Context.Request.Method == "POST")
             {
                 string guid = Guid.NewGuid().ToString();
                 string fileInTempFolder = Path.GetTempFileName();
@@ -433,8 +431,7 @@ namespace OperateFilesCommand
 
         public IEnumerable<GenerateParam> GetGenerateParams()
         {
-            var parameter = new GenerateListParam() { ParamName = ToParameterName };
-            yield return parameter;
+            yield return new GenerateListParam() { ParamName = ToParameterName };
         }
 
         public override string ToString()
@@ -469,8 +466,7 @@ namespace OperateFilesCommand
 
         public IEnumerable<GenerateParam> GetGenerateParams()
         {
-            var parameter = new GenerateListParam() { ParamName = ToParameterName };
-            yield return parameter;
+            yield return new GenerateListParam() { ParamName = ToParameterName };
         }
 
         public override string ToString()
