@@ -22,7 +22,7 @@ namespace PostDataToWebApi
         public object Data { get; set; }
         public object Clone()
         {
-            return PluginUtilities.CommonClone(this) as DataItem;
+            return PluginUtilities.CommonClone(this);
         }
 
         /// <summary>

@@ -425,8 +425,7 @@ namespace PostDataToWebApi
 
         private async Task<Stream> GetResultFromFileResponseAsync(HttpContent httpContent)
         {
-            Stream stream = await httpContent.ReadAsStreamAsync();
-            return stream;
+            return await httpContent.ReadAsStreamAsync();
         }
 
         #region HttpPost
@@ -534,9 +533,9 @@ namespace PostDataToWebApi
             {
                 return null;
             }
-            else if (data is string i)
+            else if (data is string text)
             {
-                return i;
+                return text;
             }
             else if (data is bool)
             {

@@ -74,7 +74,7 @@ namespace PostDataToWebApi.Controls
             // null at the top of the tree.
             while (control != null && !(control is ListViewItem))
             {
-                control = (GetParent(control));
+                control = GetParent(control);
             }
             return control as ListViewItem;
         }
